@@ -66,7 +66,7 @@ public class PlayerController : MonoBehaviour
         if (Input.GetButtonDown("Jump")) pendingJump = true;
 
         if (pendingMoveX != 0)
-            SetFacing(pendingMoveX > 0);
+            SetFacing(pendingMoveX < 0);
 
         // Both counters use scaled time, so they freeze while timeScale is 0. They may go below
         // zero, because only "> 0" is tested.

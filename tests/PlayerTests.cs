@@ -117,7 +117,7 @@ public class PlayerTests : LevelTest
         Assert.Equal(new[] { "Fall" }, States);
 
         Possess("Fan");
-        Hold(3, KeyCode.Space);
+        Hold(4, KeyCode.Space);
         Assert.Equal(new[] { "Possess" }, States);
     }
 }

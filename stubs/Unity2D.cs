@@ -40,8 +40,11 @@ namespace UnityEngine
         static bool Overlap(BoxCollider2D b, Vector2 point, Vector2 size)
         {
             Vector2 c = b.transform.position;
-            return Math.Abs(c.x - point.x) * 2 < b.size.x + size.x && Math.Abs(c.y - point.y) * 2 < b.size.y + size.y;
+            return Near(c.x, point.x, b.size.x + size.x) && Near(c.y, point.y, b.size.y + size.y);
         }
+
+        // Whether two boxes whose sizes add up to span overlap along one axis.
+        static bool Near(float a, float b, float span) => Math.Abs(a - b) * 2 < span;
 
         // Runs after the FixedUpdates of each step.
         internal static void Step(float dt)
@@ -59,7 +62,7 @@ namespace UnityEngine
 
                 // A falling body stops on top of the first solid box that it passed into.
                 var floor = Boxes().FirstOrDefault(b => b.gameObject != body.gameObject && !b.isTrigger
-                    && Math.Abs(b.transform.position.x - t.position.x) * 2 < b.size.x + box.size.x
+                    && Near(b.transform.position.x, t.position.x, b.size.x + box.size.x)
                     && bottom >= Top(b) - 0.01f && t.position.y - half < Top(b));
                 if (!floor) continue;
                 t.localPosition += new Vector3(0, Top(floor) - (t.position.y - half), 0);

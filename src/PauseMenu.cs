@@ -143,8 +143,8 @@ public class PauseMenu : MonoBehaviour
                 StopAllCoroutines();
                 Time.timeScale = 1f;
                 isPaused = false;
-                StartCoroutine(FlashThenLoadScene(mainMenuSceneName));
                 BroAudio.Stop(BroAudioType.Music | BroAudioType.UI | BroAudioType.Ambience | BroAudioType.SFX | BroAudioType.VoiceOver);
+                StartCoroutine(FlashThenLoadScene(mainMenuSceneName));
                 break;
 
         }

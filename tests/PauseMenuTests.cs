@@ -106,7 +106,8 @@ public class PauseMenuTests : LevelTest
 
         Menu.ConfirmYes();
         Assert.Equal(1.6f, Program.Crt.brightness);
-        Assert.Contains("audio: play Static\naudio: stop all of", Output);
+        Assert.Contains("audio: stop all of", Output);
+        Assert.EndsWith("audio: play Static\n", Output);
         Hold(4);
         Assert.True(player);
         Hold(1);
